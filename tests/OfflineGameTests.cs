@@ -61,13 +61,13 @@ namespace ChessFrontEnd.Tests
         }
 
         [Fact]
-        public void RestartGivesAPlayableBoard()
+        public void RestartAfterCheckmateGivesAPlayableBoard()
         {
-            Click("g2", "g4", "e7", "e5");
+            Click("f2", "f3", "e7", "e5", "g2", "g4", "d8", "h4");
 
             viewModel.RestartCommand.Execute(null);
             Assert.Equal("White's turn!", service.GameInfo);
-            Assert.Equal(string.Empty, Image("g4"));
+            Assert.Equal(string.Empty, Image("h4"));
             Click("e2", "e4");
 
             Assert.Equal("/Assets/Pieces/Pawn_White.png", Image("e4"));

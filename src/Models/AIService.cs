@@ -176,6 +176,7 @@ namespace ChessFrontEnd.Models
             // ignored.
             this.GameID = Guid.NewGuid().ToString().Substring(0, 8).ToLower();
             this.ChessBoard = new ChessBoard();
+            this.GameStarted = true;
             OnPropertyChanged(nameof(GameInfo));
         }
 

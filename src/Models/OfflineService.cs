@@ -120,12 +120,13 @@ namespace ChessFrontEnd.Models
         }
 
         /// <summary>
-        /// The board is replaced but GameStarted is not set, so after a finished game, moves stay
-        /// blocked.
+        /// The board is replaced and GameStarted set again, so moves are allowed after a finished
+        /// game.
         /// </summary>
         public void RestartGame()
         {
             this.ChessBoard = new ChessBoard();
+            this.GameStarted = true;
             OnPropertyChanged(nameof(GameInfo));
         }
         #endregion
