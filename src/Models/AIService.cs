@@ -185,7 +185,7 @@ namespace ChessFrontEnd.Models
             try
             {
                 hubConnection = new HubConnectionBuilder()
-                               .WithUrl("https://chess-backend.example/aihub")
+                               .WithUrl(Environment.GetEnvironmentVariable("CHESS_AI_HUB") ?? "https://chess-backend.example/aihub")
                                .WithAutomaticReconnect()
                                .Build();
 

@@ -290,7 +290,7 @@ namespace ChessFrontEnd.Models
             try
             {
                 hubConnection = new HubConnectionBuilder()
-                    .WithUrl("https://lobby.example/lobbyhub")
+                    .WithUrl(Environment.GetEnvironmentVariable("CHESS_LOBBY_HUB") ?? "https://lobby.example/lobbyhub")
                     .WithAutomaticReconnect()
                     .Build();
 
