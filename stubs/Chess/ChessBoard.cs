@@ -197,55 +197,51 @@ namespace Chess
             });
         }
 
-        private IEnumerable<Position> Targets(Position from)
+        private IEnumerable<Position> Targets(Position from) => this[from]!.Type switch
         {
-            Piece piece = this[from]!;
-            int x = from.X, y = from.Y;
-            switch (piece.Type)
+            PieceType.Pawn => PawnTargets(from),
+            PieceType.Knight => Reach(from, KnightJumps, 1),
+            PieceType.Bishop => Reach(from, Diagonal, 7),
+            PieceType.Rook => Reach(from, Straight, 7),
+            PieceType.Queen => Reach(from, AllDirections, 7),
+            _ => Reach(from, AllDirections, 1).Concat(CastlingTargets(from)),
+        };
+
+        private IEnumerable<Position> PawnTargets(Position from)
+        {
+            PieceColor color = this[from]!.Color;
+            int x = from.X, y = from.Y, forward = color == PieceColor.White ? 1 : -1;
+            if (OnBoard(x, y + forward) && squares[x, y + forward] is null)
             {
-                case PieceType.Pawn:
-                    int forward = piece.Color == PieceColor.White ? 1 : -1;
-                    if (OnBoard(x, y + forward) && squares[x, y + forward] is null)
-                    {
-                        yield return At(x, y + forward);
-                        bool onStartRank = y == (piece.Color == PieceColor.White ? 1 : 6);
-                        if (onStartRank && squares[x, y + 2 * forward] is null)
-                            yield return At(x, y + 2 * forward);
-                    }
-                    foreach (int side in new[] { -1, 1 })
-                        if (OnBoard(x + side, y + forward)
-                            && (squares[x + side, y + forward]?.Color == Opponent(piece.Color) || At(x + side, y + forward) == enPassant))
-                            yield return At(x + side, y + forward);
-                    break;
-                case PieceType.Knight:
-                    foreach (Position to in Reach(from, KnightJumps, 1)) yield return to;
-                    break;
-                case PieceType.Bishop:
-                    foreach (Position to in Reach(from, Diagonal, 7)) yield return to;
-                    break;
-                case PieceType.Rook:
-                    foreach (Position to in Reach(from, Straight, 7)) yield return to;
-                    break;
-                case PieceType.Queen:
-                    foreach (Position to in Reach(from, AllDirections, 7)) yield return to;
-                    break;
-                case PieceType.King:
-                    foreach (Position to in Reach(from, AllDirections, 1)) yield return to;
-                    // Castling: the king has not left its square, the rook stands in its corner,
-                    // the squares between are empty, and the king neither stands in nor crosses check.
-                    int home = piece.Color == PieceColor.White ? 0 : 7;
-                    string rights = piece.Color == PieceColor.White ? "KQ" : "kq";
-                    foreach ((char right, int rookX, int kingX) in new[] { (rights[0], 7, 6), (rights[1], 0, 2) })
-                    {
-                        int step = Math.Sign(rookX - x);
-                        if (x == 4 && y == home && castling.Contains(right)
-                            && squares[rookX, home] is { Type: PieceType.Rook } rook && rook.Color == piece.Color
-                            && Enumerable.Range(1, Math.Abs(rookX - x) - 1).All(i => squares[x + i * step, home] is null)
-                            && !IsAttacked(squares, from, Opponent(piece.Color))
-                            && !IsAttacked(squares, At(x + step, home), Opponent(piece.Color)))
-                            yield return At(kingX, home);
-                    }
-                    break;
+                yield return At(x, y + forward);
+                bool onStartRank = y == (color == PieceColor.White ? 1 : 6);
+                if (onStartRank && squares[x, y + 2 * forward] is null)
+                    yield return At(x, y + 2 * forward);
+            }
+            foreach (int side in new[] { -1, 1 })
+                if (OnBoard(x + side, y + forward)
+                    && (squares[x + side, y + forward]?.Color == Opponent(color) || At(x + side, y + forward) == enPassant))
+                    yield return At(x + side, y + forward);
+        }
+
+        /// <summary>
+        /// Castling: the king has not left its square, the rook stands in its corner, the squares
+        /// between are empty, and the king neither stands in nor crosses check.
+        /// </summary>
+        private IEnumerable<Position> CastlingTargets(Position from)
+        {
+            PieceColor color = this[from]!.Color;
+            int x = from.X, home = color == PieceColor.White ? 0 : 7;
+            string rights = color == PieceColor.White ? "KQ" : "kq";
+            foreach ((char right, int rookX, int kingX) in new[] { (rights[0], 7, 6), (rights[1], 0, 2) })
+            {
+                int step = Math.Sign(rookX - x);
+                if (x == 4 && from.Y == home && castling.Contains(right)
+                    && squares[rookX, home] is { Type: PieceType.Rook } rook && rook.Color == color
+                    && Enumerable.Range(1, Math.Abs(rookX - x) - 1).All(i => squares[x + i * step, home] is null)
+                    && !IsAttacked(squares, from, Opponent(color))
+                    && !IsAttacked(squares, At(x + step, home), Opponent(color)))
+                    yield return At(kingX, home);
             }
         }
 
