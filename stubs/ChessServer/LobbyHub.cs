@@ -76,12 +76,12 @@ namespace ChessServer
                 if (lobby?.BlackID is null)
                     return;
                 PieceColor color = lobby.WhiteID == Context.ConnectionId ? PieceColor.White : PieceColor.Black;
+                if (lobby.Board.Turn != color)
+                    return;
                 try
                 {
-                    Move move = new(new Position(from), new Position(to));
-                    if (lobby.Board.Turn != color || !lobby.Board.IsValidMove(move))
-                        return;
-                    lobby.Board.Move(move);
+                    // Move throws ArgumentException for an illegal move, as Position does for a bad square.
+                    lobby.Board.Move(new Move(new Position(from), new Position(to)));
                 }
                 catch (Exception e) when (e is ArgumentException or ChessPieceNotFoundException)
                 {
