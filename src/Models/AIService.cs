@@ -144,7 +144,8 @@ namespace ChessFrontEnd.Models
                 if (ChessBoard[move.OriginalPosition] is null)
                     return;
 
-                if (!ChessBoard.IsValidMove(move) || !GameStarted)
+                // The user plays White only; Black's moves come from the engine.
+                if (!ChessBoard.IsValidMove(move) || !GameStarted || ChessBoard.Turn != PieceColor.White)
                     return;
 
                 // The board is changed in place, so the property-changed notification is raised by
@@ -164,7 +165,7 @@ namespace ChessFrontEnd.Models
             {
                 await hubConnection.StopAsync();
                 MessageBox.Show("An error occured! " + e.Message);
-                lobbyClosed = true;
+                LobbyClosed = true;
                 OnGameStopped?.Invoke();
             }
         }
@@ -200,7 +201,7 @@ namespace ChessFrontEnd.Models
             {
                 await hubConnection.StopAsync();
                 MessageBox.Show("An error occured! " + e.Message);
-                lobbyClosed = true;
+                LobbyClosed = true;
                 OnGameStopped?.Invoke();
             }
         }

@@ -247,9 +247,8 @@ namespace ChessFrontEnd.Models
                 await hubConnection.StopAsync();
                 MessageBox.Show("An error occured! " + ex.Message);
 
-                // Sets the field without notification, so views bound to LobbyClosed are not told;
-                // OnGameStopped is null unless StopGame was called earlier.
-                lobbyClosed = true;
+                // The notification gives the menu back even when StopGame has set no callback.
+                LobbyClosed = true;
                 OnGameStopped?.Invoke();
             }
         }
@@ -265,7 +264,7 @@ namespace ChessFrontEnd.Models
                 await hubConnection.StopAsync();
                 MessageBox.Show("An error occured! " + ex.Message);
 
-                lobbyClosed = true;
+                LobbyClosed = true;
                 OnGameStopped?.Invoke();
             }
         }
@@ -319,7 +318,7 @@ namespace ChessFrontEnd.Models
                 await hubConnection.StopAsync();
                 MessageBox.Show("An error occured! " + ex.Message);
 
-                lobbyClosed = true;
+                LobbyClosed = true;
                 OnGameStopped?.Invoke();
             }
         }

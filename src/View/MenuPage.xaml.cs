@@ -48,6 +48,8 @@ namespace ChessFrontEnd.View
                 EnableLoadingScreen(gameService.LoadingInfo, btn, gameService);
 
                 var viewModel = new GameViewModel(gameService);
+                // A start that fails closes the lobby, which gives the menu back as Cancel does.
+                viewModel.OnMenuReturn += () => { btn.IsEnabled = true; LoadingScreen.Visibility = Visibility.Hidden; };
                 // Navigation is deferred to the service callback, so the game page appears only
                 // after the service reports it has started.
                 gameService.StartGame(() => NavigationService.Navigate(new GamePage(viewModel)));
