@@ -190,12 +190,12 @@ namespace ChessFrontEnd.Models
             });
 
             // The first argument is stored as the white player's name, the second as black's.
-            hubConnection.On<string, string>("GetName", (A, B) =>
+            hubConnection.On<string, string>("GetName", (whiteName, blackName) =>
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    playerWhiteName = A;
-                    playerBlackName = B;
+                    playerWhiteName = whiteName;
+                    playerBlackName = blackName;
 
                     OnPropertyChanged(nameof(PlayerWhiteName));
                     OnPropertyChanged(nameof(PlayerBlackName));
