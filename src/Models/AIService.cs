@@ -63,7 +63,7 @@ namespace ChessFrontEnd.Models
         #endregion
 
         //Game Info
-        public string LoadingInfo => $"Connecting to AI...";
+        public string LoadingInfo => "Connecting to AI...";
 
         public string PlayerWhiteName => "You";
 

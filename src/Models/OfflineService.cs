@@ -61,7 +61,7 @@ namespace ChessFrontEnd.Models
 
         public string PlayerBlackName => "Player B";
 
-        public string LoadingInfo => $"Loading Game ...";
+        public string LoadingInfo => "Loading Game ...";
 
         public string GameInfo => GetGameInfo();
         #endregion

@@ -24,7 +24,7 @@ namespace ChessFrontEnd.View
                 return;
             }
             // A missing or non-string tag falls back to "0", the offline game.
-            var option = (sender as Button)?.Tag as string ?? "0";
+            var option = btn.Tag as string ?? "0";
 
             if(int.TryParse(option, out var gameType))
             {

@@ -85,9 +85,7 @@ namespace ChessFrontEnd.ViewModels
                     }
                     else
                     {
-                        // selectedCoord is not null in this branch, so the fallback position is
-                        // never used.
-                        Move move = new(selectedCoord ?? new Position(), currPos);
+                        Move move = new(selectedCoord.Value, currPos);
                         if (GameService.ChessBoard.IsValidMove(move))
                         {
                             GameService.MakeMove(move);
@@ -166,7 +164,7 @@ namespace ChessFrontEnd.ViewModels
             try
             {
                 // Only target squares are compared, as strings in the same form as FieldPiece.Pos.
-                HashSet<string> positions = GameService.ChessBoard.Moves(selectedCoord ?? new(), false).Select((Move m) => m.NewPosition.ToString()).ToHashSet();
+                HashSet<string> positions = GameService.ChessBoard.Moves(selectedCoord.Value, false).Select((Move m) => m.NewPosition.ToString()).ToHashSet();
                 foreach (FieldPiece fp in FieldPieces)
                     fp.Marked = positions.Contains(fp.Pos);
             }
@@ -200,8 +198,7 @@ namespace ChessFrontEnd.ViewModels
                     else
                     {
                         // A square counts as dark when a black piece starts on it.
-                        FieldPiece fp = new(column, row, piece?.Color == PieceColor.Black, $"/Assets/Pieces/{piece?.Type}_{piece?.Color}.png");
-                        fieldPieces.Add(fp);
+                        fieldPieces.Add(new FieldPiece(column, row, piece.Color == PieceColor.Black, $"/Assets/Pieces/{piece.Type}_{piece.Color}.png"));
                     }
                 }
             }
